@@ -6,7 +6,6 @@ using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using Jotunn.Utils;
 using FlyingShips.Config;
 using FlyingShips.Flight;
 using FlyingShips.Prefabs;
@@ -164,8 +163,6 @@ namespace FlyingShips
             try
             {
                 _harmony = new Harmony(ModGUID);
-
-                var harmony = new Harmony("twoj.mod.id");
                 // Each attributed type is patched on its own. A failing patch class is logged and
                 // skipped, and the remaining classes still apply.
                 foreach (var type in Assembly.GetExecutingAssembly().GetTypes())
@@ -177,7 +174,7 @@ namespace FlyingShips
 
                     try
                     {
-                        harmony.CreateClassProcessor(type).Patch();
+                        _harmony.CreateClassProcessor(type).Patch();
                     }
                     catch (Exception ex)
                     {

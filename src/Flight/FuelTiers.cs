@@ -1,10 +1,5 @@
 namespace FlyingShips.Flight;
 
-/// <summary>
-/// None is the default value and means "not fuel"; keep it first.
-/// </summary>
-public enum FuelTier { None, Weak, Normal, Pure }
-
 public static class FuelTiers
 {
     public const string WeakPrefab = "FlyingShipFuel_Weak";

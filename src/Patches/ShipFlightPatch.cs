@@ -93,6 +93,7 @@ namespace FlyingShips.Patches
                     {
                         // Re-adding with resetTime on every flying tick keeps the effect
                         // refreshed.
+                        FlightStatusEffect.UpdateName(FlightFuel.CountFuel(shipInv) + FlightFuel.CountFuel(localPlayer.GetInventory()));
                         sem.AddStatusEffect(FlightStatusEffect.Effect.StatusEffect.NameHash(), resetTime: true, itemLevel: 1, skillLevel: 1f, eventID: -1);
                         if (FlightCoreStatusEffect.Effect != null && controller.CoreTier != FlightCoreTier.None)
                         {

@@ -171,7 +171,7 @@ namespace FlyingShips.Prefabs
         /// </summary>
         private static void CreateBatchFuel()
         {
-            var prefab = PrefabManager.Instance.CreateClonedPrefab("$item_esencja_lotu_5x", "SurtlingCore");
+            var prefab = PrefabManager.Instance.CreateClonedPrefab("FlyingShipFuel_5x", "SurtlingCore");
             if (prefab == null)
             {
                 Jotunn.Logger.LogError("Nie udało się sklonować prefabu SurtlingCore dla FlyingShipFuel_5x.");

@@ -47,6 +47,7 @@ public static class FlyingShipFactory
         if (sourcePiece == null) { Jotunn.Logger.LogWarning(sourceName + ": brak komponentu Piece"); return; }
 
         var clone = PrefabManager.Instance.CreateClonedPrefab(newName, source);
+        ShipStorageHelper.Ensure(clone, "$fs_ship_storage_name", storageWidth, storageHeight);
         var piece = clone.GetComponent<Piece>();
         // Clearing these flags lets the boat be placed away from water.
         piece.m_waterPiece = false;
