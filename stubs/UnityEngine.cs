@@ -11,7 +11,12 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name { get; set; } = "";
+        string _name = "";
+        public string name
+        {
+            get => this is Component c && c.gameObject is not null ? c.gameObject.name : _name;
+            set { if (this is Component c && c.gameObject is not null) c.gameObject.name = value; else _name = value; }
+        }
         [NonSerialized] internal bool destroyed;
 
         static bool IsNull(Object o) => o is null || o.destroyed;
@@ -415,7 +420,6 @@ namespace UnityEngine
             foreach (var c in source.components)
             {
                 var cc = (Component)Activator.CreateInstance(c.GetType(), true);
-                cc.name = c.name;
                 copy.Attach(cc);
                 map[c] = cc;
             }

@@ -291,6 +291,7 @@ namespace FlyingShips.Patches
                     Vector3 velMin = rb.linearVelocity;
                     velMin.y = controller.CurrentVerticalSpeed;
                     rb.linearVelocity = velMin;
+                    vertical = controller.CurrentVerticalSpeed / FlightConfig.VerticalSpeed.Value;
                 }
             }
 
