@@ -73,7 +73,6 @@ namespace UnityEngine
         }
 
         public void EnableKeyword(string keyword) { if (!_keywords.Contains(keyword)) _keywords.Add(keyword); }
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public class Renderer : Component
@@ -190,8 +189,6 @@ namespace UnityEngine
     public enum ParticleSystemSimulationSpace { Local, World }
     public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box, Circle }
     public enum ParticleSystemRenderMode { Billboard, Stretch, Mesh }
-    public enum ParticleSystemCurveMode { Constant, Curve }
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -282,8 +279,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
             public MinMaxCurve rateOverTime { get => ps._rateOverTime; set => ps._rateOverTime = value; }
-            public int burstCount => ps._bursts.Length;
-            public Burst GetBurst(int index) => ps._bursts[index];
             public void SetBursts(Burst[] bursts) => ps._bursts = (Burst[])bursts.Clone();
         }
 
@@ -314,7 +309,6 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode;
             public float constant;
             public float curveMultiplier;
             public AnimationCurve curve;
@@ -323,20 +317,15 @@ namespace UnityEngine
 
             public MinMaxCurve(float multiplier, AnimationCurve curve) : this()
             {
-                mode = ParticleSystemCurveMode.Curve;
                 curveMultiplier = multiplier;
                 this.curve = curve;
             }
-
-            public float Evaluate(float time) =>
-                mode == ParticleSystemCurveMode.Curve ? curveMultiplier * curve.Evaluate(time) : constant;
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
         {
-            public ParticleSystemGradientMode mode;
             public Color color;
             public Color colorMin;
             public Color colorMax;
@@ -346,14 +335,12 @@ namespace UnityEngine
 
             public MinMaxGradient(Color min, Color max) : this()
             {
-                mode = ParticleSystemGradientMode.TwoColors;
                 colorMin = min;
                 colorMax = max;
             }
 
             public MinMaxGradient(Gradient gradient) : this()
             {
-                mode = ParticleSystemGradientMode.Gradient;
                 this.gradient = gradient;
             }
 
@@ -437,22 +424,6 @@ namespace UnityEngine
 
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-
-        // Flat tangents at every key: smoothstep between neighbours, held beyond the ends.
-        public float Evaluate(float time)
-        {
-            if (_keys.Length == 0) return 0f;
-            if (time <= _keys[0].time) return _keys[0].value;
-            for (int i = 1; i < _keys.Length; i++)
-            {
-                if (time > _keys[i].time) continue;
-                var a = _keys[i - 1];
-                var b = _keys[i];
-                float u = (time - a.time) / (b.time - a.time);
-                return a.value + (b.value - a.value) * u * u * (3f - 2f * u);
-            }
-            return _keys[_keys.Length - 1].value;
-        }
     }
 
     public struct GradientColorKey
@@ -485,29 +456,6 @@ namespace UnityEngine
         }
 
         internal Gradient Copy() => new Gradient { _colorKeys = _colorKeys, _alphaKeys = _alphaKeys };
-
-        public Color Evaluate(float time)
-        {
-            var c = Color.white;
-            if (_colorKeys.Length > 0)
-            {
-                int i = Array.FindIndex(_colorKeys, k => k.time >= time);
-                c = i < 0 ? _colorKeys[^1].color
-                    : i == 0 ? _colorKeys[0].color
-                    : Color.Lerp(_colorKeys[i - 1].color, _colorKeys[i].color,
-                        (time - _colorKeys[i - 1].time) / (_colorKeys[i].time - _colorKeys[i - 1].time));
-            }
-            float a = 1f;
-            if (_alphaKeys.Length > 0)
-            {
-                int i = Array.FindIndex(_alphaKeys, k => k.time >= time);
-                a = i < 0 ? _alphaKeys[^1].alpha
-                    : i == 0 ? _alphaKeys[0].alpha
-                    : Mathf.Lerp(_alphaKeys[i - 1].alpha, _alphaKeys[i].alpha,
-                        (time - _alphaKeys[i - 1].time) / (_alphaKeys[i].time - _alphaKeys[i - 1].time));
-            }
-            return new Color(c.r, c.g, c.b, a);
-        }
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
