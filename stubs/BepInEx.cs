@@ -41,10 +41,6 @@ namespace BepInEx.Configuration
 {
     public class ConfigEntry<T>
     {
-        public string Section { get; internal set; }
-        public string Key { get; internal set; }
-        public string Description { get; internal set; }
-        public T DefaultValue { get; internal set; }
         public T Value { get; set; }
     }
 
@@ -71,7 +67,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var converter = TypeDescriptor.GetConverter(typeof(T));
-            var entry = new ConfigEntry<T> { Section = section, Key = key, Description = description, DefaultValue = defaultValue, Value = defaultValue };
+            var entry = new ConfigEntry<T> { Value = defaultValue };
             bool inFile = _values.TryGetValue((section, key), out var text);
             if (inFile) entry.Value = (T)converter.ConvertFromInvariantString(text);
             _entries.Add((section, key, () =>

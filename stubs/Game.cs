@@ -116,7 +116,6 @@ public class Localization
     string m_language = "English";
 
     internal static void Reset() => m_instance = null;
-    public string GetSelectedLanguage() => m_language;
     public void SetLanguage(string language) => m_language = language;
 
     public void AddWord(string language, string key, string text)

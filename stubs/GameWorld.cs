@@ -76,7 +76,7 @@ public static class GameWorld
             piece.m_resources = cost.Select(c => new Piece.Requirement { m_resItem = scene.GetPrefab(c.Item1).GetComponent<ItemDrop>(), m_amount = c.Item2 }).ToArray();
             Model(Child(boat, "ship"));
             Child(boat, "ControlGui");
-            if (name == "Raft") boat.AddComponent<AudioSource>().clip = new AudioClip { name = "raft_sfx" };
+            if (name == "Raft") (boat.AddComponent<AudioSource>().clip, boat.GetComponent<AudioSource>().playOnAwake) = (new AudioClip { name = "raft_sfx" }, false);
             else Child(boat, "storage").AddComponent<Container>().m_name = "$msg_stored";
         }
 
