@@ -44,6 +44,9 @@ void Status()
         ship.gameObject.GetComponents<AudioSource>().Any(a => a.isPlaying) ? "on" : "off", ship.GetComponent<WearNTear>().m_health));
 }
 
+void PrintInventory() => Console.WriteLine("inventory: " + string.Join(", ", player.GetInventory().GetAllItems()
+    .Select(i => Localization.instance.Localize(i.m_shared.m_name) + " x" + i.m_stack)));
+
 KeyCode Key(string name) => Enum.TryParse<KeyCode>(name, out var key) && key != KeyCode.None ? key : throw new ArgumentException("unknown key " + name);
 float Seconds(string text) => float.Parse(text, CultureInfo.InvariantCulture) is var s && s >= 0 ? s : throw new ArgumentException("negative time");
 
@@ -71,8 +74,7 @@ while ((line = Console.ReadLine()) != null)
             case "craft" when a.Length == 2:
                 if (ObjectDB.instance.GetRecipe(a[1]) == null) throw new ArgumentException("no recipe for " + a[1]);
                 InventoryGui.instance.Craft(player, a[1]);
-                Console.WriteLine("inventory: " + string.Join(", ", player.GetInventory().GetAllItems()
-                    .Select(i => Localization.instance.Localize(i.m_shared.m_name) + " x" + i.m_stack)));
+                PrintInventory();
                 break;
             case "hold" when a.Length == 3:
                 var keys = a[1].Split('+').Select(Key).ToList();
@@ -80,6 +82,7 @@ while ((line = Console.ReadLine()) != null)
                 keys.ForEach(k => Input.HeldKeys.Add(k));
                 Run(seconds);
                 Input.HeldKeys.Clear();
+                Run(Time.fixedDeltaTime);
                 break;
             case "wait" when a.Length == 2:
                 Run(Seconds(a[1]));
@@ -96,6 +99,7 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "relog":
                 player = GameWorld.Relog();
+                PrintInventory();
                 break;
             default:
                 Console.WriteLine("unknown action or bad arguments: " + line.Trim());

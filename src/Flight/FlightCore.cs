@@ -45,8 +45,8 @@ namespace FlyingShips.Flight
         };
 
         /// <summary>
-        /// This multiplies the burn interval in ShipFlightPatch; 0.65 makes each item last 65% of
-        /// the base interval.
+        /// This divides the burn interval in ShipFlightPatch; 0.65 makes the ship use 65% of the
+        /// fuel it would use without a core.
         /// </summary>
         public static float GetFuelMultiplier(FlightCoreTier t) => t switch
         {

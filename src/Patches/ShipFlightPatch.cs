@@ -318,10 +318,10 @@ namespace FlyingShips.Patches
                     controller.FuelTimer += Time.fixedDeltaTime;
                     float effectiveDuration = controller.FuelDuration > 0 ? controller.FuelDuration : 60f;
                     float efficiency = controller.FuelEfficiency > 0 ? controller.FuelEfficiency : 1f;
-                    // Seconds per burned item = base duration × efficiency × core multiplier /
-                    // FuelPerMinute, with FuelPerMinute floored at 0.1. Example: 60 × 1 × 0.65 / 1
-                    // = 39 s with TierIII; FuelPerMinute 2 halves it.
-                    float duration = (effectiveDuration * efficiency * controller.CoreFuelMultiplier) / Mathf.Max(0.1f, FlightConfig.FuelPerMinute.Value);
+                    // Seconds per burned item = base duration × efficiency / core multiplier /
+                    // FuelPerMinute, with FuelPerMinute floored at 0, where nothing burns. Example:
+                    // 60 × 1 / 0.65 / 1 ≈ 92 s with TierIII; FuelPerMinute 2 halves it.
+                    float duration = (effectiveDuration * efficiency / controller.CoreFuelMultiplier) / Mathf.Max(0f, FlightConfig.FuelPerMinute.Value);
                     if (controller.FuelTimer >= duration)
                     {
                         Jotunn.Logger.LogInfo(

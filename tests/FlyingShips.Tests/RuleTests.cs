@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using FlyingShips.Config;
 using FlyingShips.Flight;
 using FlyingShips.Patches;
 using HarmonyLib;
@@ -62,8 +63,12 @@ public class RuleTests
         w.Storage.AddItem("FlightCore_III", 1);
         w.Storage.AddItem(FuelTiers.NormalPrefab, 2);
         w.Hold(0.02f, KeyCode.PageUp);
-        float seconds = w.Until(() => w.Messages.Contains("Burned Flight Essence"), 20f);
-        Assert.Equal(60f * 0.7f * 0.65f / 2f, seconds, 1);
+        float seconds = w.Until(() => w.Messages.Contains("Burned Flight Essence"), 40f);
+        Assert.Equal(60f * 0.7f / 0.65f / 2f, seconds, 1);
+        FlightConfig.FuelPerMinute.Value = 0f;
+        Engine.Run(700f);
+        Assert.Equal(1, FlightFuel.CountFuel(w.Storage));
+        Assert.True(w.Flight.IsFlying);
     }
 
     [Fact]
