@@ -103,9 +103,11 @@ public static class GameWorld
         ItemManager.Instance.RegisterAll(ObjectDB.instance);
     }
 
-    public static Player SpawnPlayer()
+    /// <summary>Spawns the local player, with the inventory loaded from a save if one is given.</summary>
+    public static Player SpawnPlayer(ZPackage saved = null)
     {
         var player = new GameObject("Player").AddComponent<Player>();
+        if (saved != null) player.GetInventory().Load(saved);
         Player.m_localPlayer = player;
         player.OnSpawned();
         return player;
@@ -123,17 +125,12 @@ public static class GameWorld
         return ship;
     }
 
-    /// <summary>Saves the player's inventory, loads it into a new player and spawns that player.</summary>
+    /// <summary>Saves the player's inventory, destroys the player and spawns a new one with that inventory.</summary>
     public static Player Relog()
     {
-        var old = Player.m_localPlayer;
         var package = new ZPackage();
-        old.GetInventory().Save(package);
-        Object.DestroyImmediate(old.gameObject);
-        var player = new GameObject("Player").AddComponent<Player>();
-        player.GetInventory().Load(package);
-        Player.m_localPlayer = player;
-        player.OnSpawned();
-        return player;
+        Player.m_localPlayer.GetInventory().Save(package);
+        Object.DestroyImmediate(Player.m_localPlayer.gameObject);
+        return SpawnPlayer(package);
     }
 }
