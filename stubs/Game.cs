@@ -151,9 +151,17 @@ public class Container : MonoBehaviour
     public int m_width = 3;
     public int m_height = 2;
     public bool m_autoDestroyEmpty;
-    [NonSerialized] Inventory m_inventory;
+    public ZNetView m_rootObjectOverride;
 
-    public Inventory GetInventory() => m_inventory ??= new Inventory(m_name, m_width, m_height);
+    /// <summary>
+    /// The contents are kept in the ZDO of m_rootObjectOverride, else of the container's own network view; a container
+    /// with neither has nowhere to keep them.
+    /// </summary>
+    public Inventory GetInventory()
+    {
+        var nview = m_rootObjectOverride != null ? m_rootObjectOverride : GetComponent<ZNetView>();
+        return nview != null && nview.IsValid() ? nview.GetZDO().GetInventory("items", () => new Inventory(m_name, m_width, m_height)) : null;
+    }
 }
 
 public class Inventory
@@ -354,6 +362,7 @@ public class ZDO
     public bool GetBool(string key, bool defaultValue = false) => m_values.TryGetValue(key, out var v) ? (bool)v : defaultValue;
     public void Set(string key, float value) => m_values[key] = value;
     public void Set(string key, bool value) => m_values[key] = value;
+    internal Inventory GetInventory(string key, Func<Inventory> create) => (Inventory)(m_values.TryGetValue(key, out var v) ? v : m_values[key] = create());
 }
 
 public class ZNetView : MonoBehaviour

@@ -77,7 +77,11 @@ public static class GameWorld
             Model(Child(boat, "ship"));
             Child(boat, "ControlGui");
             if (name == "Raft") (boat.AddComponent<AudioSource>().clip, boat.GetComponent<AudioSource>().playOnAwake) = (new AudioClip { name = "raft_sfx" }, false);
-            else Child(boat, "storage").AddComponent<Container>().m_name = "$msg_stored";
+            else
+            {
+                var storage = Child(boat, "storage").AddComponent<Container>();
+                (storage.m_name, storage.m_rootObjectOverride) = ("$msg_stored", boat.GetComponent<ZNetView>());
+            }
         }
 
         var chest = Prefab("piece_chest_wood");

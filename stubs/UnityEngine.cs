@@ -39,6 +39,9 @@ namespace UnityEngine
             return copy;
         }
 
+        /// <summary>The engine destroys at the end of the frame; here, at once.</summary>
+        public static void Destroy(Object obj) => DestroyImmediate(obj);
+
         public static void DestroyImmediate(Object obj)
         {
             if (obj is GameObject go) go.Destroy();

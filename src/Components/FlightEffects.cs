@@ -223,6 +223,12 @@ namespace FlyingShips.Components
             _trail.material = _glowMaterial;
         }
 
+        // The glow material is this ship's own copy, so it goes with the ship.
+        private void OnDestroy()
+        {
+            if (_glowMaterial != null) Destroy(_glowMaterial);
+        }
+
         public void PlayStartBurst()
         {
             if (_startBurst == null) return;

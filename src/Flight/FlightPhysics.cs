@@ -56,14 +56,14 @@ public static class FlightPhysics
         // The target scales with the core multiplier: input 1 × 12 m/s × 1.5 gives 18 m/s.
         float targetFwd = moveInput * FlyingShips.Config.FlightConfig.ForwardSpeed.Value * flight.CoreSpeedMultiplier;
         // Below 0.01 m/s the target counts as zero, and the DecelForward rate applies instead of
-        // AccelForward.
-        if (Mathf.Abs(targetFwd) > 0.01f)
+        // AccelForward. Skipped during forced descent, which has already slowed the ship above.
+        if (!flight.ForcedDescent && Mathf.Abs(targetFwd) > 0.01f)
         {
             flight.CurrentForwardSpeed = Mathf.MoveTowards(
                 flight.CurrentForwardSpeed, targetFwd,
                 FlyingShips.Config.FlightConfig.AccelForward.Value * dt);
         }
-        else
+        else if (!flight.ForcedDescent)
         {
             flight.CurrentForwardSpeed = Mathf.MoveTowards(
                 flight.CurrentForwardSpeed, 0f,

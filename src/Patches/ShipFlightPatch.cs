@@ -102,7 +102,7 @@ namespace FlyingShips.Patches
                             FlightCoreStatusEffect.UpdateForTier(controller.CoreTier);
                             sem.AddStatusEffect(FlightCoreStatusEffect.Effect.StatusEffect.NameHash(), resetTime: true, itemLevel: 1, skillLevel: 1f, eventID: -1);
                         }
-                        else
+                        else if (FlightCoreStatusEffect.Effect != null)
                         {
                             sem.RemoveStatusEffect(FlightCoreStatusEffect.Effect.StatusEffect.NameHash());
                         }
@@ -110,7 +110,8 @@ namespace FlyingShips.Patches
                     else
                     {
                         sem.RemoveStatusEffect(FlightStatusEffect.Effect.StatusEffect.NameHash());
-                        sem.RemoveStatusEffect(FlightCoreStatusEffect.Effect.StatusEffect.NameHash());
+                        if (FlightCoreStatusEffect.Effect != null)
+                            sem.RemoveStatusEffect(FlightCoreStatusEffect.Effect.StatusEffect.NameHash());
                     }
                 }
             }
@@ -310,6 +311,11 @@ namespace FlyingShips.Patches
 
                 FlightZdo.SetFlightState(znv, controller, false, 0f, false);
                 MessageHud.instance?.ShowMessage(MessageHud.MessageType.Center, "$fs_flight_off", 0, null);
+                // Later ticks on the water return before the GUI and trail updates below, so the
+                // landing shows the GUI and stops the trail here.
+                Transform landedGui = __instance.transform.Find("ControlGui");
+                if (landedGui != null) landedGui.gameObject.SetActive(true);
+                fx.SetTrailActive(false, 0f);
             }
             else
             {

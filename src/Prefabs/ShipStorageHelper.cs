@@ -52,6 +52,8 @@ public static class ShipStorageHelper
             container.m_height = storageHeight;
             // Keeps the chest from being removed when it is emptied.
             container.m_autoDestroyEmpty = false;
+            // With its own ZNetView gone, the chest loads and saves its contents through the ship's.
+            container.m_rootObjectOverride = clone.GetComponent<ZNetView>();
         }
 
         // Remove Piece so it's not separately placeable

@@ -97,6 +97,13 @@ namespace FlyingShips.UI
                 _fillTexture = MakeTexture(Color.white);
         }
 
+        // The textures belong to this HUD alone, so they go with it.
+        private void OnDestroy()
+        {
+            if (_bgTexture != null) Destroy(_bgTexture);
+            if (_fillTexture != null) Destroy(_fillTexture);
+        }
+
         private void OnGUI()
         {
             if (!_visible) return;

@@ -99,6 +99,7 @@ public class JobTests
             Assert.Contains("$fs_ship_storage", piece.m_description);
             var storage = Assert.Single(w.Ship.GetComponentsInChildren<Container>());
             Assert.Equal(("$fs_ship_storage_name", width, height), (storage.m_name, storage.m_width, storage.m_height));
+            Assert.True(storage.GetInventory().AddItem("Wood", 1));
             Assert.Equal(efficiency, w.Flight.FuelEfficiency);
         }
     }
@@ -168,8 +169,9 @@ public class JobTests
         w.Until(() => w.Flight.ForcedDescent, 10f);
         Assert.Equal(new[] { "That was the last Flight Essence!", "Fuel depleted! Ship descending in emergency..." }, w.Messages.Skip(w.Messages.Count - 2));
         Assert.Equal(0f, w.Flight.Glow.intensity);
-        w.Hold(1.5f, KeyCode.PageUp, KeyCode.D);
+        w.Hold(1.5f, KeyCode.PageUp, KeyCode.W, KeyCode.D);
         Assert.Equal(-5f, w.Body.linearVelocity.y, 2);
+        Assert.Equal(0f, w.Speed, 2);
         Assert.Equal(1.5f * 0.6f, w.Body.angularVelocity.y, 2);
         w.Until(() => w.Body.useGravity, 10f);
         Assert.InRange(w.Height, 2.8f, 3f);
@@ -191,6 +193,8 @@ public class JobTests
         Assert.True(w.Body.useGravity);
         Assert.Equal("Landing complete", w.Messages.Last());
         Engine.Step();
+        Assert.True(w.Ship.transform.Find("ControlGui").gameObject.activeSelf);
+        Assert.False(w.Ship.GetComponentInChildren<TrailRenderer>().emitting);
         Assert.DoesNotContain(w.Effects, e => e.StartsWith("Esencja Lotu"));
     }
 
@@ -276,6 +280,8 @@ public class JobTests
         w.Bag.GetAllItems().Add(fuel);
         Engine.Run(2.1f);
         Assert.Equal(FuelTiers.WeakPrefab, fuel.m_dropPrefab.name);
+        var prefab = PrefabManager.Instance.GetPrefab(FuelTiers.PurePrefab);
+        Assert.Same(prefab, UnityEngine.Object.Instantiate(prefab).GetComponent<ItemDrop>().m_itemData.m_dropPrefab);
         Assert.NotNull(ObjectDB.instance.GetItemPrefab("FlyingShipFuel_5x"));
         Assert.Contains(PrefabManager.Instance.GetPrefab("FlightCore_III"), ObjectDB.instance.m_items);
         w.Bag.AddItem(FuelTiers.WeakPrefab, 1);
