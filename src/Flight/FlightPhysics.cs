@@ -91,14 +91,14 @@ public static class FlightPhysics
 
         float shipY = ship.transform.position.y;
         float gy = input.GroundHeight;
-        float abs = shipY - gy;
+        float altitude = shipY - gy;
         float maxH = FlyingShips.Config.FlightConfig.MaxFlightHeight.Value + flight.CoreHeightBonus;
 
         // Above the ceiling, vertical speed is capped to pull down at twice the overshoot. At 3 m
         // over it is at most -6 m/s; a faster descent is left as is.
-        if (abs >= maxH)
+        if (altitude >= maxH)
         {
-            float over = abs - maxH;
+            float over = altitude - maxH;
             flight.CurrentVerticalSpeed = Mathf.Min(flight.CurrentVerticalSpeed, -over * 2f);
         }
 

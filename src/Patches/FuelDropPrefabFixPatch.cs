@@ -21,11 +21,11 @@ public static class FuelDropPrefabFixPatch
         if (item == null) return;
         if (item.m_dropPrefab != null) return;
 
-        var pDef = FlightFuel.GetTier(item);
-        if (pDef == FuelTier.None) return;
+        var tier = FlightFuel.GetTier(item);
+        if (tier == FuelTier.None) return;
 
         // Only three tiers map to a prefab; anything else leaves the item unchanged.
-        string prefabName = pDef switch
+        string prefabName = tier switch
         {
             FuelTier.Weak   => "FlyingShipFuel_Weak",
             FuelTier.Normal  => "FlyingShipFuel",

@@ -132,30 +132,30 @@ namespace FlyingShips.Patches
             if (shipBob == null)
             {
                 shipBob = __instance.gameObject.AddComponent<ShipBob>();
-                Transform vahrd = null;
+                Transform visualRoot = null;
                 string[] hullNames = { "ship", "Ship", "karve", "Karve", "raft", "Raft", "VikingShip", "viking_ship", "hull", "Hull" };
                 foreach (string name in hullNames)
                 {
                     Transform found = __instance.transform.Find(name);
-                    if (found != null) { vahrd = found; break; }
+                    if (found != null) { visualRoot = found; break; }
                 }
-                if (vahrd == null)
+                if (visualRoot == null)
                 {
                     foreach (Transform child in __instance.transform)
                     {
                         if (child.GetComponentInChildren<Renderer>() != null)
                         {
-                            vahrd = child;
+                            visualRoot = child;
                             break;
                         }
                     }
                 }
                 // ShipBob never receives the ship root itself; a null root disables bobbing and
                 // logs a warning.
-                if (vahrd == __instance.transform)
-                    vahrd = null;
-                shipBob.visualRoot = vahrd;
-                if (vahrd == null)
+                if (visualRoot == __instance.transform)
+                    visualRoot = null;
+                shipBob.visualRoot = visualRoot;
+                if (visualRoot == null)
                 {
                     Jotunn.Logger.LogWarning("FlyingShips: nie znaleziono wizualnego roota statku, bujanie wylaczone.");
                 }
@@ -410,9 +410,9 @@ namespace FlyingShips.Patches
                     // units above ground or less to 0.25 at 100 or more; 60 units gives 0.165.
                     bool noInput = Mathf.Abs(move) < 0.01f && Mathf.Abs(turn) < 0.01f && Mathf.Abs(vertical) < 0.01f;
                     shipBob.shouldBob = controller.IsFlying && noInput;
-                    float seaDepthForAmp = __instance.transform.position.y -
+                    float heightForAmp = __instance.transform.position.y -
                         (ZoneSystem.instance != null ? ZoneSystem.instance.GetGroundHeight(__instance.transform.position) : 0f);
-                    shipBob.ampPos = Mathf.Lerp(0.08f, 0.25f, Mathf.InverseLerp(20f, 100f, seaDepthForAmp));
+                    shipBob.ampPos = Mathf.Lerp(0.08f, 0.25f, Mathf.InverseLerp(20f, 100f, heightForAmp));
                 }
 
                 Transform controlGui = __instance.transform.Find("ControlGui");

@@ -18,7 +18,7 @@ public static class FlyingShipFactory
     /// Each entry maps a vanilla boat to its clone name, menu name, chest size, essence amount and
     /// the essence prefab that is charged.
     /// </summary>
-    private static readonly (string source, string name, string display, int storageWidth, int storageHeight, int flightCoreCost, string type)[] ShipVariants = new[]
+    private static readonly (string source, string name, string display, int storageWidth, int storageHeight, int fuelCost, string fuelPrefabName)[] ShipVariants = new[]
     {
         ("Raft", "FlyingRaft", "Latajaca Tratwa", 3, 2, 5, "FlyingShipFuel_Weak"),
         ("Karve", "FlyingKarve", "Latajaca Karave", 4, 3, 10, "FlyingShipFuel"),
@@ -31,12 +31,12 @@ public static class FlyingShipFactory
         {
             // A failure in one variant is logged and the loop continues, so the other boats are
             // still added.
-            try { Create(s.source, s.name, s.display, s.storageWidth, s.storageHeight, s.flightCoreCost, s.type); }
+            try { Create(s.source, s.name, s.display, s.storageWidth, s.storageHeight, s.fuelCost, s.fuelPrefabName); }
             catch (Exception ex) { Jotunn.Logger.LogError("Blad przy tworzeniu " + s.name + " z " + s.source + ": " + ex); }
         }
     }
 
-    private static void Create(string sourceName, string newName, string displayName, int storageWidth, int storageHeight, int flightCoreCost, string type)
+    private static void Create(string sourceName, string newName, string displayName, int storageWidth, int storageHeight, int fuelCost, string fuelPrefabName)
     {
         var source = PrefabManager.Instance.GetPrefab(sourceName);
         if (source == null) { Jotunn.Logger.LogWarning("Nie znaleziono prefaba: " + sourceName); return; }
@@ -55,7 +55,7 @@ public static class FlyingShipFactory
         piece.m_noInWater = false;
         piece.m_name = displayName;
         piece.m_description = (sourcePiece.m_description ?? string.Empty) +
-            $"\n<color=#8be9fd>$fs_ship_req {flightCoreCost} $item_esencja_lotu</color>" +
+            $"\n<color=#8be9fd>$fs_ship_req {fuelCost} $item_esencja_lotu</color>" +
             "\n<color=#8be9fd>$fs_ship_controls</color>" +
             "\n<color=#8be9fd>$fs_ship_storage</color>";
 
@@ -66,21 +66,21 @@ public static class FlyingShipFactory
             if (r.m_resItem != null)
                 requirements.Add(new Piece.Requirement { m_resItem = r.m_resItem, m_amount = r.m_amount, m_recover = r.m_recover });
 
-        var fuelPrefab = PrefabManager.Instance.GetPrefab(type);
+        var fuelPrefab = PrefabManager.Instance.GetPrefab(fuelPrefabName);
         // A missing essence prefab only logs a warning; the boat is still added, just without the
         // essence cost.
         if (fuelPrefab == null)
-            Jotunn.Logger.LogWarning(newName + ": nie znaleziono prefabu '" + type + "', brak wymagania Esencji Lotu.");
+            Jotunn.Logger.LogWarning(newName + ": nie znaleziono prefabu '" + fuelPrefabName + "', brak wymagania Esencji Lotu.");
         else
         {
             var fuelItemDrop = fuelPrefab.GetComponent<ItemDrop>();
             if (fuelItemDrop == null)
-                Jotunn.Logger.LogWarning(newName + ": '" + type + "' nie ma komponentu ItemDrop.");
+                Jotunn.Logger.LogWarning(newName + ": '" + fuelPrefabName + "' nie ma komponentu ItemDrop.");
             else
                 requirements.Add(new Piece.Requirement
                 {
                     m_resItem = fuelItemDrop,
-                    m_amount = flightCoreCost,
+                    m_amount = fuelCost,
                     m_recover = true
                 });
         }
