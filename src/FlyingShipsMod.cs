@@ -216,7 +216,7 @@ namespace FlyingShips
                 Jotunn.Logger.LogWarning($"RegisterItemInObjectDB: brak prefabu '{prefabName}'");
                 return;
             }
-            Jotunn.Managers.ItemManager.Instance.RegisterItemInObjectDB(prefab);
+            ItemManager.Instance.RegisterItemInObjectDB(prefab);
         }
 
         private void SetDropPrefab(string prefabName)

@@ -85,7 +85,6 @@ public class FlightController : MonoBehaviour
             _flightAudio.minDistance = 3f;
             _flightAudio.maxDistance = 40f;
 
-            _audioInitialized = true;
             ZLog.Log("[FlyingShips] Sukces! Pomyślnie załadowano klip: " + clip.name);
         }
         else

@@ -29,8 +29,7 @@ public static class FlightFuel
         var shipInventory = GetShipInventory(ship);
         if (InventoryHasFlightFuel(shipInventory)) return true;
         var playerInventory = player != null ? player.GetInventory() : null;
-        bool result = InventoryHasFlightFuel(playerInventory);
-        return result;
+        return InventoryHasFlightFuel(playerInventory);
     }
 
     public static int CountFuel(Inventory inv)

@@ -1,4 +1,5 @@
 using FlyingShips.Components;
+using FlyingShips.Config;
 using UnityEngine;
 
 namespace FlyingShips.Flight;
@@ -46,28 +47,28 @@ public static class FlightPhysics
             // -5 m/s in under a second.
             flight.CurrentVerticalSpeed = Mathf.MoveTowards(
                 flight.CurrentVerticalSpeed,
-                -FlyingShips.Config.FlightConfig.EmergencyDescentSpeed.Value,
-                FlyingShips.Config.FlightConfig.AccelVertical.Value * dt);
+                -FlightConfig.EmergencyDescentSpeed.Value,
+                FlightConfig.AccelVertical.Value * dt);
             flight.CurrentForwardSpeed = Mathf.MoveTowards(
                 flight.CurrentForwardSpeed, 0f,
-                FlyingShips.Config.FlightConfig.DecelForward.Value * dt);
+                FlightConfig.DecelForward.Value * dt);
         }
 
         // The target scales with the core multiplier: input 1 × 12 m/s × 1.5 gives 18 m/s.
-        float targetFwd = moveInput * FlyingShips.Config.FlightConfig.ForwardSpeed.Value * flight.CoreSpeedMultiplier;
+        float targetFwd = moveInput * FlightConfig.ForwardSpeed.Value * flight.CoreSpeedMultiplier;
         // Below 0.01 m/s the target counts as zero, and the DecelForward rate applies instead of
         // AccelForward. Skipped during forced descent, which has already slowed the ship above.
         if (!flight.ForcedDescent && Mathf.Abs(targetFwd) > 0.01f)
         {
             flight.CurrentForwardSpeed = Mathf.MoveTowards(
                 flight.CurrentForwardSpeed, targetFwd,
-                FlyingShips.Config.FlightConfig.AccelForward.Value * dt);
+                FlightConfig.AccelForward.Value * dt);
         }
         else if (!flight.ForcedDescent)
         {
             flight.CurrentForwardSpeed = Mathf.MoveTowards(
                 flight.CurrentForwardSpeed, 0f,
-                FlyingShips.Config.FlightConfig.DecelForward.Value * dt);
+                FlightConfig.DecelForward.Value * dt);
         }
 
         // Skipped during forced descent so player input cannot overwrite the descent speed set
@@ -76,23 +77,23 @@ public static class FlightPhysics
         {
             if (verticalInput != 0f)
             {
-                var targetVert = verticalInput * FlyingShips.Config.FlightConfig.VerticalSpeed.Value;
+                var targetVert = verticalInput * FlightConfig.VerticalSpeed.Value;
                 flight.CurrentVerticalSpeed = Mathf.MoveTowards(
                     flight.CurrentVerticalSpeed, targetVert,
-                    FlyingShips.Config.FlightConfig.AccelVertical.Value * dt);
+                    FlightConfig.AccelVertical.Value * dt);
             }
             else
             {
                 flight.CurrentVerticalSpeed = Mathf.MoveTowards(
                     flight.CurrentVerticalSpeed, 0f,
-                    FlyingShips.Config.FlightConfig.DecelVertical.Value * dt);
+                    FlightConfig.DecelVertical.Value * dt);
             }
         }
 
         float shipY = ship.transform.position.y;
         float gy = input.GroundHeight;
         float altitude = shipY - gy;
-        float maxH = FlyingShips.Config.FlightConfig.MaxFlightHeight.Value + flight.CoreHeightBonus;
+        float maxH = FlightConfig.MaxFlightHeight.Value + flight.CoreHeightBonus;
 
         // Above the ceiling, vertical speed is capped to pull down at twice the overshoot. At 3 m
         // over it is at most -6 m/s; a faster descent is left as is.
@@ -120,22 +121,22 @@ public static class FlightPhysics
         body.linearVelocity = v;
 
         var av = body.angularVelocity;
-        float targetYawRate = turnInput * FlyingShips.Config.FlightConfig.TurnSpeed.Value;
+        float targetYawRate = turnInput * FlightConfig.TurnSpeed.Value;
         // Yaw rate ramps toward its target at four times TurnSpeed per second. Roll and pitch spin
         // are cut to 10% each step.
-        av.y = Mathf.MoveTowards(av.y, targetYawRate, FlyingShips.Config.FlightConfig.TurnSpeed.Value * 4f * dt);
+        av.y = Mathf.MoveTowards(av.y, targetYawRate, FlightConfig.TurnSpeed.Value * 4f * dt);
         av.x *= 0.1f;
         av.z *= 0.1f;
         body.angularVelocity = av;
 
-        float bankTarget = -turnInput * FlyingShips.Config.FlightConfig.MaxBank.Value;
+        float bankTarget = -turnInput * FlightConfig.MaxBank.Value;
 
         // Acceleration from this step's speed change; the 0.0001 floor prevents division by zero.
         float accel = (flight.CurrentForwardSpeed - flight.LastForwardSpeed) / Mathf.Max(dt, 0.0001f);
         flight.LastForwardSpeed = flight.CurrentForwardSpeed;
         // Speeding up gives a negative pitch target, clamped to ±10°. For example, 8 m/s² × 0.6 =
         // -4.8°.
-        float pitchTarget = -accel * FlyingShips.Config.FlightConfig.PitchFromAccel.Value;
+        float pitchTarget = -accel * FlightConfig.PitchFromAccel.Value;
         pitchTarget = Mathf.Clamp(pitchTarget, -10f, 10f);
 
         flight.CurrentBank = Mathf.Lerp(flight.CurrentBank, bankTarget, dt * 3f);
@@ -146,6 +147,6 @@ public static class FlightPhysics
         // LevelStabilization per second.
         var targetRot = Quaternion.Euler(flight.CurrentPitch, euler.y, flight.CurrentBank);
         ship.transform.rotation = Quaternion.Slerp(ship.transform.rotation, targetRot,
-            dt * FlyingShips.Config.FlightConfig.LevelStabilization.Value);
+            dt * FlightConfig.LevelStabilization.Value);
     }
 }

@@ -16,7 +16,7 @@ public static class LandingDamagePatch
     /// </summary>
     private static bool Prefix(WearNTear __instance)
     {
-        Ship? ship = __instance.GetComponent<Ship>();
+        Ship ship = __instance.GetComponent<Ship>();
         if (ship == null) return true;
 
         FlightController fc = ship.GetComponent<FlightController>();

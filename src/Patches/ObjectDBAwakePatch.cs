@@ -1,3 +1,4 @@
+using FlyingShips.Prefabs;
 using HarmonyLib;
 using Jotunn.Managers;
 using UnityEngine;
@@ -16,8 +17,8 @@ public static class ObjectDBAwakePatch
         // Items are only built once SurtlingCore can be found.
         if (PrefabManager.Instance.GetPrefab("SurtlingCore") != null)
         {
-            FlyingShips.Prefabs.FlightFuelFactory.Create();
-            FlyingShips.Prefabs.FlightCoreFactory.Create();
+            FlightFuelFactory.Create();
+            FlightCoreFactory.Create();
         }
 
         // Registration runs even when creation was skipped; names with no prefab are ignored.

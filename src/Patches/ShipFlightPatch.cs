@@ -69,10 +69,10 @@ namespace FlyingShips.Patches
                 }
             }
 
-            ZNetView shipZnv = __instance.GetComponent<ZNetView>();
+            ZNetView znv = __instance.GetComponent<ZNetView>();
             // A ship with a ZNetView must have a valid ZDO to go on; a ship without one continues,
             // with a null view passed to FlightZdo.
-            if (shipZnv != null && (!shipZnv.IsValid() || shipZnv.GetZDO() == null)) return;
+            if (znv != null && (!znv.IsValid() || znv.GetZDO() == null)) return;
 
             FlightEffects fx = __instance.GetComponent<FlightEffects>();
             // Effects component is added on the first tick it is missing.
@@ -81,7 +81,6 @@ namespace FlyingShips.Patches
                 fx = __instance.gameObject.AddComponent<FlightEffects>();
             }
 
-            ZNetView znv = __instance.GetComponent<ZNetView>();
             Player localPlayer = Player.m_localPlayer;
 
             if (localPlayer != null && FlightStatusEffect.Effect != null)
@@ -340,9 +339,9 @@ namespace FlyingShips.Patches
                         controller.FuelTimer = 0f;
                         FlightZdo.SetFuelTimer(znv, controller, 0f);
                         var result = FlightFuel.ConsumeFuelTiered(__instance, localPlayer);
-                        // Item1 tells whether an item was burned and Item2 its tier. If that was
+                        // ok tells whether an item was burned and tierUsed its tier. If that was
                         // the last fuel anywhere, forced descent starts and the engine turns off.
-                        if (result.Item1)
+                        if (result.ok)
                         {
                             Inventory shipInvAfter = FlightFuel.GetShipInventory(__instance);
                             bool hasMoreFuel = FlightFuel.InventoryHasFlightFuel(shipInvAfter)
@@ -358,9 +357,9 @@ namespace FlyingShips.Patches
                             else
                             {
                                 // The next interval uses the tier just burned.
-                                controller.FuelDuration = FuelTiers.GetDuration(result.Item2);
+                                controller.FuelDuration = FuelTiers.GetDuration(result.tierUsed);
                                 string burnedKey;
-                                switch (result.Item2)
+                                switch (result.tierUsed)
                                 {
                                     case FuelTier.Weak: burnedKey = "$fs_fuel_burned_weak"; break;
                                     case FuelTier.Normal: burnedKey = "$fs_fuel_burned"; break;

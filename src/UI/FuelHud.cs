@@ -135,7 +135,7 @@ namespace FlyingShips.UI
             // GUI.color tints the white fill texture. It is restored afterwards so the frame lines
             // below draw untinted.
             GUI.color = _color;
-            float fillRatio = Mathf.Clamp01((float)_fuelCount / (float)MaxFuel);
+            float fillRatio = Mathf.Clamp01((float)_fuelCount / MaxFuel);
             // For example, 5 fuel gives a ratio of 0.25 and a fill 50 px wide.
             float fillWidth = barWidth * fillRatio;
             GUI.DrawTexture(new Rect(x, y, fillWidth, barHeight), _fillTexture);
