@@ -15,7 +15,7 @@ public class FlightController : MonoBehaviour
     public bool IsFlying;
     public bool AscendWasDown;
     public float FuelTimer;
-    public float FuelDuration = 60f;
+    public float FuelDuration = FuelTiers.NormalDuration;
     public float FuelEfficiency = 1f;
     public Light Glow;
 

@@ -188,13 +188,13 @@ namespace FlyingShips.Patches
             // Each control is either a fixed key or the named ZInput button; ZInput is read only
             // when its instance exists.
             bool keyAscend = Input.GetKey(KeyCode.PageUp)
-                || (ZInput.instance != null && ZInput.GetButton("FlyingShips_Ascend"));
+                || (ZInput.instance != null && ZInput.GetButton(FlyingShipsMod.AscendButton));
             // True only on the first tick the key is held, so takeoff needs a fresh press and
             // holding does not retrigger it.
             bool keyAscendDown = keyAscend && !controller.AscendWasDown;
             controller.AscendWasDown = keyAscend;
             bool keyDescend = Input.GetKey(KeyCode.PageDown)
-                || (ZInput.instance != null && ZInput.GetButton("FlyingShips_Descend"));
+                || (ZInput.instance != null && ZInput.GetButton(FlyingShipsMod.DescendButton));
             bool keyForward = Input.GetKey(KeyCode.W)
                 || (ZInput.instance != null && ZInput.GetButton("Forward"));
             bool keyBack = Input.GetKey(KeyCode.S)
@@ -246,8 +246,8 @@ namespace FlyingShips.Patches
                     controller.IsFlying = true;
                     controller.FuelTimer = 0f;
                     FuelTier initialTier = FlightFuel.GetNextConsumableTier(__instance, localPlayer);
-                    // Falls back to a 60 s base interval when no consumable tier is found.
-                    controller.FuelDuration = initialTier != FuelTier.None ? FuelTiers.GetDuration(initialTier) : 60f;
+                    // Falls back to the normal fuel's interval when no consumable tier is found.
+                    controller.FuelDuration = initialTier != FuelTier.None ? FuelTiers.GetDuration(initialTier) : FuelTiers.NormalDuration;
                     FlightZdo.SetFlightState(znv, controller, true, 0f, true);
                     controller.CurrentForwardSpeed = 0f;
                     controller.CurrentVerticalSpeed = 0f;
@@ -321,7 +321,7 @@ namespace FlyingShips.Patches
                 if (controller.IsFlying)
                 {
                     controller.FuelTimer += Time.fixedDeltaTime;
-                    float effectiveDuration = controller.FuelDuration > 0 ? controller.FuelDuration : 60f;
+                    float effectiveDuration = controller.FuelDuration > 0 ? controller.FuelDuration : FuelTiers.NormalDuration;
                     float efficiency = controller.FuelEfficiency > 0 ? controller.FuelEfficiency : 1f;
                     // Seconds per burned item = base duration × efficiency / core multiplier /
                     // FuelPerMinute, with FuelPerMinute floored at 0, where nothing burns. Example:

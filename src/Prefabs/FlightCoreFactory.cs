@@ -59,7 +59,7 @@ namespace FlyingShips.Prefabs
             switch (prefabName)
             {
                 case CorePrefabI:
-                    itemConfig.AddRequirement("SurtlingCore", 5, 0);
+                    itemConfig.AddRequirement(FlyingShipsMod.FlightCoreItem, FlyingShipsMod.FlightCoreAmount, 0);
                     itemConfig.AddRequirement("Bronze", 20, 0);
                     itemConfig.AddRequirement("Resin", 20, 0);
                     break;
