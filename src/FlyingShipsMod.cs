@@ -77,7 +77,7 @@ namespace FlyingShips
 
                 { "item_esencja_lotu_5x", "Esencja Lotu x5" },
 
-                // Nowe itemy
+                // Słaba i Czysta Esencja
                 { "item_esencja_lotu_weak", "Słaba Esencja Lotu" },
                 { "item_esencja_lotu_weak_desc", "Słabe paliwo do latających statków. Krótki czas lotu." },
                 { "item_esencja_lotu_pure", "Czysta Esencja Lotu" },

@@ -1,4 +1,5 @@
 using FlyingShips.Prefabs;
+using Jotunn.Entities;
 using Jotunn.Managers;
 using UnityEngine;
 
@@ -7,7 +8,7 @@ namespace FlyingShips.Flight
     public static class FlightCoreStatusEffect
     {
         public const string EffectName = "FlyingShipCore";
-        public static Jotunn.Entities.CustomStatusEffect Effect { get; private set; }
+        public static CustomStatusEffect Effect { get; private set; }
 
         private static FlightCoreTier _lastTier;
 
@@ -26,7 +27,7 @@ namespace FlyingShips.Flight
             se.m_startMessageType = MessageHud.MessageType.TopLeft;
             se.m_stopMessageType = MessageHud.MessageType.TopLeft;
 
-            Effect = new Jotunn.Entities.CustomStatusEffect(se, fixReference: false);
+            Effect = new CustomStatusEffect(se, fixReference: false);
             ItemManager.Instance.AddStatusEffect(Effect);
         }
 

@@ -1,3 +1,4 @@
+using FlyingShips.Prefabs;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
@@ -17,7 +18,7 @@ public static class FlightStatusEffect
         se.name = EffectName;
         se.m_ttl = 0f;
         se.m_name = "Esencja Lotu";
-        se.m_icon = FlyingShips.Prefabs.FuelVisuals.CreateIcon();
+        se.m_icon = FuelVisuals.CreateIcon();
         se.m_startMessageType = MessageHud.MessageType.TopLeft;
         se.m_stopMessageType = MessageHud.MessageType.TopLeft;
 
