@@ -310,11 +310,6 @@ namespace FlyingShips.Patches
 
                 FlightZdo.SetFlightState(znv, controller, false, 0f, false);
                 MessageHud.instance?.ShowMessage(MessageHud.MessageType.Center, "$fs_flight_off", 0, null);
-                // Later ticks on the water return before the GUI and trail updates below, so the
-                // landing shows the GUI and stops the trail here.
-                Transform landedGui = __instance.transform.Find("ControlGui");
-                if (landedGui != null) landedGui.gameObject.SetActive(true);
-                fx.SetTrailActive(false, 0f);
             }
             else
             {
@@ -414,21 +409,23 @@ namespace FlyingShips.Patches
                     shipBob.ampPos = Mathf.Lerp(0.08f, 0.25f, Mathf.InverseLerp(20f, 100f, heightForAmp));
                 }
 
-                Transform controlGui = __instance.transform.Find("ControlGui");
-                if (controlGui != null)
-                {
-                    // The ship's control GUI is hidden while flying.
-                    controlGui.gameObject.SetActive(!controller.IsFlying);
-                }
-
-                // Trail strength is the share of the configured forward speed, clamped to 0..1;
-                // half speed gives 0.5.
-                float speedPct = Mathf.Clamp01(Mathf.Abs(controller.CurrentForwardSpeed) / FlightConfig.ForwardSpeed.Value);
-                fx.SetTrailActive(controller.IsFlying, speedPct);
-
                 // Woken every tick so the rigidbody does not sleep while steered.
                 rb.WakeUp();
             }
+
+            // Runs on the water-landing tick too, since later ticks on the water return before
+            // reaching here.
+            Transform controlGui = __instance.transform.Find("ControlGui");
+            if (controlGui != null)
+            {
+                // The ship's control GUI is hidden while flying.
+                controlGui.gameObject.SetActive(!controller.IsFlying);
+            }
+
+            // Trail strength is the share of the configured forward speed, clamped to 0..1;
+            // half speed gives 0.5.
+            float speedPct = Mathf.Clamp01(Mathf.Abs(controller.CurrentForwardSpeed) / FlightConfig.ForwardSpeed.Value);
+            fx.SetTrailActive(controller.IsFlying, speedPct);
         }
     }
 }
